@@ -14,7 +14,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
             // The bound settings object is registered as a single shared instance; if the section
             // is absent, Get returns null and null is what gets registered.
-            services.AddSingleton(typeof(TokenProviderSettings), tokenProviderSettings);
+            services.AddSingleton(typeof(TokenProviderSettings), _ => tokenProviderSettings);
             // Scoped so each request gets its own service alongside the scoped category and
             // partner services it depends on.
             services.AddScoped<IRespartnerImportExportService, RespartnerImportExportService>();
