@@ -1,0 +1,194 @@
+using GALREVAN.BaseCategory.Business;
+using GALREVAN.BaseContact.Business.ResPartners;
+using GALREVAN.BaseContact.ImportExportBusiness;
+using GALREVAN.BaseService.Entities;
+using GALREVAN.Framework.Business;
+using GALREVAN.Framework.Common.Configs;
+using GALREVAN.ResContacts.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using Xunit;
+
+namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
+{
+    /// <summary>
+    /// Each test joins the service as a host does, on its own SQLite database in memory.
+    /// </summary>
+    public sealed class RespartnerImportExportServiceTests : IDisposable
+    {
+        private const string Type = "customer";
+        private static readonly Guid AppId = Guid.NewGuid();
+        private static readonly string[] Header =
+        {
+            "PHAN_LOAI", "MA_KHACH_HANG", "TEN_KHACH_HANG", "MA_SO_THUE", "DIA_CHI",
+            "DIEN_THOAI", "FAX", "EMAIL", "MA_NHOM_KHACH_HANG", "NGAY_TAO", "THONG_BAO_LOI"
+        };
+        private static readonly object?[][] GoodRows =
+        {
+            new object?[] { "1", "KH001", "Công ty A", "0101234567", "1 Hàng Bài", "0901111222", "0243", "a@x.vn", "KHACH_LE", "31/01/2024" },
+            new object?[] { "0", "KH002", "Nguyễn Văn B", null, "2 Lê Lợi", "0912333444", null, "b@x.vn" }
+        };
+
+        private readonly SqliteConnection _connection = new("Data Source=:memory:");
+        private readonly WebApplication _app;
+        private readonly IServiceScope _scope;
+        private readonly BaseServiceDbContext _db;
+        private readonly IRespartnerImportExportService _service;
+        private readonly string _webRoot;
+        private readonly BaseCategoryEntity _group = new()
+        {
+            ApplicationId = AppId, GroupCode = "customer-group", Alias = "KHACH_LE", DisplayName = "Khách lẻ"
+        };
+
+        public RespartnerImportExportServiceTests()
+        {
+            _connection.Open();
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+            builder.Services.AddDbContext<BaseServiceDbContext>(o => o.UseSqlite(_connection));
+            builder.Services.AddScoped<IBaseCategoryService, BaseCategoryService>();
+            builder.Services.AddScoped<IResPartnerService, ResPartnerService>();
+            builder.Services.RegisterBaseContactImportExportComponents(builder.Configuration);
+            _app = builder.Build();
+            _webRoot = _app.Environment.WebRootPath;
+            _scope = _app.Services.CreateScope();
+            _db = _scope.ServiceProvider.GetRequiredService<BaseServiceDbContext>();
+            _db.Database.EnsureCreated();
+            _db.BaseCategories.Add(_group);
+            _db.SaveChanges();
+            _service = _scope.ServiceProvider.GetRequiredService<IRespartnerImportExportService>();
+        }
+
+        public void Dispose()
+        {
+            _scope.Dispose();
+            ((IDisposable)_app).Dispose();
+            _connection.Dispose();
+        }
+
+        [Fact]
+        public void Register_ResolvesServiceWithoutTokenProviderSettings()
+        {
+            Assert.IsType<RespartnerImportExportService>(_service);
+            Assert.Null(_scope.ServiceProvider.GetService<TokenProviderSettings>());
+        }
+
+        [Fact]
+        public async Task DownloadTemplateExcel_HoldsOnlyTheHeaderRow()
+        {
+            var sheet = ReadSheet(await _service.DownloadTemplateExcel(AppId, new RequestUser(), Type));
+
+            Assert.Equal(Header, sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
+            Assert.Equal(0, sheet.LastRowNum);
+        }
+
+        [Fact]
+        public async Task GetResultValidate_ReturnsValidPartnersAndSavesNothing()
+        {
+            var result = await _service.GetResultValidate(AppId, Upload(Header, GoodRows), _webRoot, Type);
+
+            Assert.True(result.ValidTemplate);
+            Assert.Equal(2, result.TotalRecords);
+            var company = result.ResPartners.Single(p => p.Code == "KH001");
+            Assert.True(company.IsCompany);
+            Assert.Equal("0101234567", company.Vat);
+            Assert.Equal(_group.Id, company.ParentId);
+            Assert.Equal("Khách lẻ", company.ParentName);
+            Assert.Equal(new DateTime(2024, 1, 31), company.CreatedOnDate);
+            var person = result.ResPartners.Single(p => p.Code == "KH002");
+            Assert.False(person.IsCompany);
+            Assert.Null(person.ParentId);
+            Assert.NotNull(person.CreatedOnDate);
+            Assert.Empty(_db.ResPartners);
+        }
+
+        [Fact]
+        public async Task DownloadValidateExcel_ReturnsTheUploadWithItsErrorColumn()
+        {
+            var sheet = ReadSheet(await _service.DownloadValidateExcel(AppId, Upload(Header, GoodRows), _webRoot, Type));
+
+            Assert.Equal(2, sheet.LastRowNum);
+            Assert.Equal("Nguyễn Văn B", sheet.GetRow(2).GetCell(2).StringCellValue);
+            Assert.Equal(CellType.Blank, sheet.GetRow(2).GetCell(10).CellType);
+        }
+
+        [Fact]
+        public async Task ImportExcel_SavesValidRowsForTheApplication()
+        {
+            var result = await _service.ImportExcel(AppId, Upload(Header, GoodRows), _webRoot, Type, new RequestUser());
+
+            Assert.Equal(2, result.TotalRecords);
+            var saved = _db.ResPartners.AsNoTracking().OrderBy(p => p.Code).ToList();
+            Assert.Equal(new[] { "KH001", "KH002" }, saved.Select(p => p.Code));
+            Assert.All(saved, p => Assert.True(p.ApplicationId == AppId && p.Type == Type && p.IsActive && p.Customer && p.Supplier));
+        }
+
+        [Fact]
+        public async Task ExportExcelList_WritesSavedPartnersUnderTheHeader()
+        {
+            await _service.ImportExcel(AppId, Upload(Header, GoodRows), _webRoot, Type, new RequestUser());
+
+            var sheet = ReadSheet(await _service.ExportExcelList(AppId, new ResPartnerQueryModel()));
+
+            Assert.Equal(Header, sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
+            var rows = Enumerable.Range(1, sheet.LastRowNum).Select(i => sheet.GetRow(i))
+                .OrderBy(r => r.GetCell(1).StringCellValue).ToList();
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(new[] { "1", "KH001", "Công ty A", "0101234567", "1 Hàng Bài" },
+                Enumerable.Range(0, 5).Select(j => rows[0].GetCell(j).ToString()));
+            Assert.Equal("Khách lẻ", rows[0].GetCell(8).StringCellValue);
+            Assert.Equal("0", rows[1].GetCell(0).ToString());
+        }
+
+        [Fact]
+        public void ValidateExcelTemplate_IsTrueForAWorkbook()
+        {
+            Assert.True(RespartnerImportExportService.ValidateExcelTemplate(Upload(Header, GoodRows), _webRoot));
+        }
+
+        /// <summary>
+        /// A workbook upload with that header row; a value is text, a number, or a date cell.
+        /// </summary>
+        private static FormFile Upload(string[] header, params object?[][] rows)
+        {
+            var workbook = new XSSFWorkbook();
+            var sheet = workbook.CreateSheet();
+            var dateStyle = workbook.CreateCellStyle();
+            dateStyle.DataFormat = workbook.CreateDataFormat().GetFormat("dd/mm/yyyy");
+            var headerRow = sheet.CreateRow(0);
+            for (int j = 0; j < header.Length; j++)
+            {
+                headerRow.CreateCell(j).SetCellValue(header[j]);
+            }
+            for (int i = 0; i < rows.Length; i++)
+            {
+                var row = sheet.CreateRow(i + 1);
+                for (int j = 0; j < rows[i].Length; j++)
+                {
+                    switch (rows[i][j])
+                    {
+                        case string text: row.CreateCell(j).SetCellValue(text); break;
+                        case double number: row.CreateCell(j).SetCellValue(number); break;
+                        case DateTime date:
+                            var cell = row.CreateCell(j);
+                            cell.SetCellValue(date);
+                            cell.CellStyle = dateStyle;
+                            break;
+                    }
+                }
+            }
+            var stream = new MemoryStream();
+            workbook.Write(stream, true);
+            return new FormFile(stream, 0, stream.Length, "file", "upload.xlsx");
+        }
+
+        private static ISheet ReadSheet(MemoryStream? stream)
+        {
+            return new XSSFWorkbook(new MemoryStream(stream!.ToArray())).GetSheetAt(0);
+        }
+    }
+}
