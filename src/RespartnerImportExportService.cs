@@ -72,8 +72,8 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                     // the workbook from it.
                     stream.Position = 0;
                     var workbook = new XSSFWorkbook(stream, false);
-                    // Missing cells come back as null rather than as blank cells, so each lookup
-                    // below may yield null.
+                    // Missing cells come back as null rather than as blank cells; the data loop
+                    // below asks for a blank cell instead, so that it can mark it.
                     workbook.MissingCellPolicy = MissingCellPolicy.RETURN_BLANK_AS_NULL;
                     ISheet sheet = workbook.GetSheetAt(0);
 
@@ -168,7 +168,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                                 var errorMess = string.Empty;
                                 for (int j = 0; j < cellCount - 1; j++)
                                 {
-                                    var cell = row.GetCell(j);
+                                    var cell = row.GetCell(j, MissingCellPolicy.CREATE_NULL_AS_BLANK);
 
                                     string value = Helper.ConvertCellValueToString(cell);
 
