@@ -484,7 +484,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
             var resultValidate =
             await ValidateExcel(applicationId, file, webRoot, type);
 
-            if (resultValidate!= null)
+            if (resultValidate?.Workbook != null)
             {
                 var outputStream = new MemoryStream();
                 resultValidate.Workbook.Write(outputStream, false);
@@ -500,7 +500,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
             await ValidateExcel(applicationId, file, webRoot, type);
             // Nothing is saved unless at least one row is valid; rows with errors are left out and
             // the valid ones are saved together.
-            if (resultValidate != null && resultValidate.ListResPartnerValid.Any())
+            if (resultValidate?.ListResPartnerValid?.Any() == true)
             {
 
 
