@@ -650,9 +650,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                         row.CreateCell(2).SetCellValue(resConstractorCosts![j].Name);
                         row.CreateCell(3).SetCellValue(resConstractorCosts![j].Vat);
                         row.CreateCell(4).SetCellValue(resConstractorCosts![j].Street);
-                        // The export writes PhoneNumber into the DIEN_THOAI column, while the
-                        // import fills Mobile from that same column.
-                        row.CreateCell(5).SetCellValue(resConstractorCosts![j].PhoneNumber);
+                        row.CreateCell(5).SetCellValue(resConstractorCosts![j].Mobile);
                         row.CreateCell(6).SetCellValue(resConstractorCosts![j].Fax);
                         row.CreateCell(7).SetCellValue(resConstractorCosts![j].Email);
                         // The group's display name goes into the column that import reads as a

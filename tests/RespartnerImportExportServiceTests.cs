@@ -138,8 +138,8 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
             var rows = Enumerable.Range(1, sheet.LastRowNum).Select(i => sheet.GetRow(i))
                 .OrderBy(r => r.GetCell(1).StringCellValue).ToList();
             Assert.Equal(2, rows.Count);
-            Assert.Equal(new[] { "1", "KH001", "Công ty A", "0101234567", "1 Hàng Bài" },
-                Enumerable.Range(0, 5).Select(j => rows[0].GetCell(j).ToString()));
+            Assert.Equal(new[] { "1", "KH001", "Công ty A", "0101234567", "1 Hàng Bài", "0901111222" },
+                Enumerable.Range(0, 6).Select(j => rows[0].GetCell(j).ToString()));
             Assert.Equal("Khách lẻ", rows[0].GetCell(8).StringCellValue);
             Assert.Equal("0", rows[1].GetCell(0).ToString());
         }
@@ -148,6 +148,61 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
         public void ValidateExcelTemplate_IsTrueForAWorkbook()
         {
             Assert.True(RespartnerImportExportService.ValidateExcelTemplate(Upload(Header, GoodRows), _webRoot));
+        }
+
+        [Fact]
+        public async Task ValidateExcel_MarksEachMistakeAndKeepsOnlyTheGoodRow()
+        {
+            _db.ResPartners.Add(new ResPartnerEntity { ApplicationId = AppId, Type = Type, Code = "KH001", Vat = "0101234567" });
+            _db.SaveChanges();
+            var rows = new[]
+            {
+                new object?[] { 1.0, "KH010", "Good Co", "0109999999", null, null, null, null, "KHACH_LE", new DateTime(2024, 2, 1) },
+                new object?[] { null, null, null, null, "no classification, code, name or tax code" },
+                new object?[] { "1", "KH011", "Company without tax code" },
+                new object?[] { "0", "KH010", "Code twice in the file" },
+                new object?[] { "0", "KH001", "Code saved already" },
+                new object?[] { "1", "KH012", "Tax code saved already", "0101234567" },
+                new object?[] { "0", "KH013", "Unknown group", null, null, null, null, null, "NOPE" },
+                new object?[] { "0", "KH014", "Not a date", null, null, null, null, null, null, "2024-13-45" }
+            };
+
+            var result = await _service.GetResultValidate(AppId, Upload(Header, rows), _webRoot, Type);
+            var sheet = ReadSheet(await _service.DownloadValidateExcel(AppId, Upload(Header, rows), _webRoot, Type));
+
+            Assert.Equal(8, result.TotalRecords);
+            var valid = Assert.Single(result.ResPartners);
+            Assert.Equal(("KH010", "Khách lẻ", new DateTime(2024, 2, 1)), (valid.Code, valid.ParentName, valid.CreatedOnDate));
+            Assert.Equal(new[]
+            {
+                "",
+                "Phân loại không được bỏ trống A3; Mã khách hàng không được bỏ trống B3; Tên khách hàng không được bỏ trống C3; Mã số thuế không được bỏ trống D3; ",
+                "Mã số thuế không được bỏ trống D4; ",
+                "Mã khách hàng đã tồn tại B5; ",
+                "Mã khách hàng đã tồn tại B6; ",
+                "Mã số thuế đã tồn tại D7; ",
+                "Mã nhóm khách hàng chưa khai báo I8; ",
+                "Sai định dạng ngày tháng J9; "
+            }, Enumerable.Range(2, 8).Select(i => sheet.GetRow(i - 1).GetCell(10).StringCellValue));
+            var red = Enumerable.Range(1, 8).SelectMany(i => sheet.GetRow(i).Cells)
+                .Where(c => c.CellStyle.FillPattern == FillPattern.SolidForeground).Select(c => c.Address.ToString());
+            Assert.Equal(new[] { "A3", "B3", "C3", "D3", "D4", "B5", "B6", "D7", "I8", "J9" }, red);
+        }
+
+        [Fact]
+        public async Task EmptyUploadAndWrongHeader_AreAnsweredAsWrongTemplate()
+        {
+            var wrongHeader = Header.Select(h => h == "TEN_KHACH_HANG" ? "TEN" : h).ToArray();
+            foreach (var upload in new[] { new FormFile(new MemoryStream(), 0, 0, "file", "empty.xlsx"), Upload(wrongHeader, GoodRows) })
+            {
+                var result = await _service.GetResultValidate(AppId, upload, _webRoot, Type);
+                Assert.Equal((false, 0), (result.ValidTemplate, result.TotalRecords));
+                Assert.Null(await _service.DownloadValidateExcel(AppId, upload, _webRoot, Type));
+                var imported = await _service.ImportExcel(AppId, upload, _webRoot, Type, new RequestUser());
+                Assert.Equal(0, imported.TotalRecords);
+                Assert.Empty(imported.ResPartners);
+            }
+            Assert.Empty(_db.ResPartners);
         }
 
         /// <summary>

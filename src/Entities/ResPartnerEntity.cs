@@ -17,7 +17,6 @@ namespace GALREVAN.BaseService.Entities
         public string? Vat { get; set; }
         public string? Street { get; set; }
         public string? Mobile { get; set; }
-        public string? PhoneNumber { get; set; }
         public string? Fax { get; set; }
         public string? Email { get; set; }
         public Guid? ParentId { get; set; }
