@@ -601,9 +601,9 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
 
             var fullPath = Path.Combine(Path.Combine(webRootPath, uploadFolder), "Template_DoiTac.xlsx");
-            // The export writes into a temporary copy so the shared template file on disk is never
-            // changed.
-            var fullPathVirtual = Path.Combine(Path.Combine(webRootPath, uploadFolder), "Template_DoiTac_virtual.xlsx");
+            // The export writes into a temporary copy of its own, so the shared template file on disk
+            // is never changed and exports running at the same time do not share a file.
+            var fullPathVirtual = Path.Combine(Path.Combine(webRootPath, uploadFolder), "Template_DoiTac_virtual_" + Guid.NewGuid() + ".xlsx");
 
             File.Copy(fullPath, fullPathVirtual, true);
             // Clears attributes such as read-only that the copy may have inherited from the

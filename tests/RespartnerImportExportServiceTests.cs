@@ -17,7 +17,8 @@ using Xunit;
 namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
 {
     /// <summary>
-    /// Each test joins the service as a host does, on its own SQLite database in memory.
+    /// Each test joins the service as a host does, on its own SQLite database in memory that
+        /// _connection keeps open; each DbContext opens a connection of its own to it.
     /// </summary>
     public sealed class RespartnerImportExportServiceTests : IDisposable
     {
@@ -34,7 +35,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
             new object?[] { "0", "KH002", "Nguyễn Văn B", null, "2 Lê Lợi", "0912333444", null, "b@x.vn" }
         };
 
-        private readonly SqliteConnection _connection = new("Data Source=:memory:");
+        private readonly SqliteConnection _connection = new($"Data Source={Guid.NewGuid()};Mode=Memory;Cache=Shared");
         private readonly WebApplication _app;
         private readonly IServiceScope _scope;
         private readonly BaseServiceDbContext _db;
@@ -49,7 +50,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
         {
             _connection.Open();
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
-            builder.Services.AddDbContext<BaseServiceDbContext>(o => o.UseSqlite(_connection));
+            builder.Services.AddDbContext<BaseServiceDbContext>(o => o.UseSqlite(_connection.ConnectionString));
             builder.Services.AddScoped<IBaseCategoryService, BaseCategoryService>();
             builder.Services.AddScoped<IResPartnerService, ResPartnerService>();
             builder.Services.RegisterBaseContactImportExportComponents(builder.Configuration);
@@ -142,6 +143,13 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
                 Enumerable.Range(0, 6).Select(j => rows[0].GetCell(j).ToString()));
             Assert.Equal("Khách lẻ", rows[0].GetCell(8).StringCellValue);
             Assert.Equal("0", rows[1].GetCell(0).ToString());
+
+            // Requests that export at the same time each get a whole workbook of their own.
+            var scopes = Enumerable.Range(0, 8).Select(_ => _app.Services.CreateScope()).ToList();
+            var exports = await Task.WhenAll(scopes.Select(s => Task.Run(() =>
+                s.ServiceProvider.GetRequiredService<IRespartnerImportExportService>().ExportExcelList(AppId, new ResPartnerQueryModel()))));
+            Assert.All(exports, e => Assert.Equal(2, ReadSheet(e).LastRowNum));
+            scopes.ForEach(s => s.Dispose());
         }
 
         [Fact]
