@@ -62,9 +62,10 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
             if (file.Length > 0)
             {
                 var ext = Path.GetExtension(file.FileName).ToLower();
-                // The upload is written to disk under the Import folder first; GetUploadPath keeps
-                // the file name from leaving that folder.
-                var fullPath = GetUploadPath(folderName, file.FileName);
+                // The upload is written to disk under the Import folder first, under a name of its
+                // own so that uploads of the same name do not share a file; GetUploadPath keeps the
+                // file name from leaving that folder.
+                var fullPath = GetUploadPath(folderName, Guid.NewGuid() + ext);
                 using (var stream = new FileStream(fullPath, FileMode.Create))
                 {
                     file.CopyTo(stream);
@@ -133,6 +134,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                     // Nếu file sai format trả về 
                     if (!isHeaderValid)
                     {
+                        File.Delete(fullPath);
                         return null;
                     }
 
@@ -574,7 +576,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
 
             var fullPath = Path.Combine(Path.Combine(webRootPath, uploadFolder), "Template_DoiTac.xlsx");
-            using (FileStream file = new FileStream(fullPath, FileMode.Open))
+            using (FileStream file = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
             {
                 file.Position = 0;
 
