@@ -18,7 +18,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness.Tests
 {
     /// <summary>
     /// Each test joins the service as a host does, on its own SQLite database in memory that
-        /// _connection keeps open; each DbContext opens a connection of its own to it.
+    /// _connection keeps open; each DbContext opens a connection of its own to it.
     /// </summary>
     public sealed class RespartnerImportExportServiceTests : IDisposable
     {
