@@ -594,7 +594,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
         public async Task<MemoryStream> ExportExcelList(Guid applicationId, ResPartnerQueryModel queryString)
         {
-            var resConstractorCosts = (await _resPartnerService.GetAllAsync(applicationId, queryString)).Content.ToList();
+            var resPartners = (await _resPartnerService.GetAllAsync(applicationId, queryString)).Content.ToList();
 
             var outputStream = new MemoryStream();
 
@@ -640,25 +640,25 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                 var headerRow = sheet.GetRow(0);
                 int cellCount = headerRow.LastCellNum;
 
-                if (resConstractorCosts != null && resConstractorCosts!.Count >= 0)
+                if (resPartners != null && resPartners.Count >= 0)
                 {
-                    for (int j = 0; j < resConstractorCosts!.Count; j++)
+                    for (int j = 0; j < resPartners.Count; j++)
                     {
                         // Rows are written from index 1 in the template's column order, below the
                         // header row; column 10, the error column, is left empty.
                         var row = sheet.CreateRow(j + 1);
-                        row.CreateCell(0).SetCellValue(resConstractorCosts![j].IsCompany ? 1 : 0);
-                        row.CreateCell(1).SetCellValue(resConstractorCosts![j].Code);
-                        row.CreateCell(2).SetCellValue(resConstractorCosts![j].Name);
-                        row.CreateCell(3).SetCellValue(resConstractorCosts![j].Vat);
-                        row.CreateCell(4).SetCellValue(resConstractorCosts![j].Street);
-                        row.CreateCell(5).SetCellValue(resConstractorCosts![j].Mobile);
-                        row.CreateCell(6).SetCellValue(resConstractorCosts![j].Fax);
-                        row.CreateCell(7).SetCellValue(resConstractorCosts![j].Email);
+                        row.CreateCell(0).SetCellValue(resPartners[j].IsCompany ? 1 : 0);
+                        row.CreateCell(1).SetCellValue(resPartners[j].Code);
+                        row.CreateCell(2).SetCellValue(resPartners[j].Name);
+                        row.CreateCell(3).SetCellValue(resPartners[j].Vat);
+                        row.CreateCell(4).SetCellValue(resPartners[j].Street);
+                        row.CreateCell(5).SetCellValue(resPartners[j].Mobile);
+                        row.CreateCell(6).SetCellValue(resPartners[j].Fax);
+                        row.CreateCell(7).SetCellValue(resPartners[j].Email);
                         // The group's display name goes into the column that import reads as a
                         // group alias, so a re-import only works where the two values match.
-                        row.CreateCell(8).SetCellValue(resConstractorCosts![j].ParentName);
-                        row.CreateCell(9).SetCellValue(resConstractorCosts![j].CreatedOnDate.ToString());
+                        row.CreateCell(8).SetCellValue(resPartners[j].ParentName);
+                        row.CreateCell(9).SetCellValue(resPartners[j].CreatedOnDate.ToString());
                     }
                 }
 
