@@ -147,8 +147,8 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
                         if (row != null)
                         {
-                            var isEmty = Enumerable.All(row.Cells, d => d.CellType == CellType.Blank);
-                            if (!isEmty)
+                            var isEmpty = row.Cells.All(d => d.CellType == CellType.Blank);
+                            if (!isEmpty)
                             {
                                 // Every imported partner is marked both customer and supplier and
                                 // tagged with the caller's type.
