@@ -375,7 +375,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                                                 newRecord.CreatedOnDate = DateTime.Now;
                                             }
                                         }
-                                        catch (Exception ex)
+                                        catch (Exception)
                                         {
                                             cell.CellStyle = styleError;
                                             errorMess += "Sai định dạng ngày tháng " + cell.Address + "; ";
@@ -414,7 +414,7 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
                         ListResPartnerValid = listRecordValid,
                         TotalRecords = totalRecord,
                         ValidTemplate = true
-                    }; ;
+                    };
                 }
             }
             else
@@ -510,9 +510,9 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
                 return new ResPartnerResponseImportExcelModel()
                 {
-                    ResPartners = resultValidate!.ListResPartnerValid!,
+                    ResPartners = resultValidate.ListResPartnerValid!,
 
-                    TotalRecords = resultValidate!.TotalRecords,
+                    TotalRecords = resultValidate.TotalRecords,
                 };
             }
             else
@@ -545,9 +545,9 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
             {
                 return new ResPartnerResponseImportExcelModel()
                 {
-                    ResPartners = resultValidate!.ListResPartnerValid!,
-                    TotalRecords = resultValidate!.TotalRecords,
-                    ValidTemplate = resultValidate!.ValidTemplate
+                    ResPartners = resultValidate.ListResPartnerValid!,
+                    TotalRecords = resultValidate.TotalRecords,
+                    ValidTemplate = resultValidate.ValidTemplate
                 };
             }
             else
