@@ -51,9 +51,8 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
             List<string> listTempCode = new List<string>();
 
             var totalRecord = 0; // Đếm số lượng bản ghi trong bảng excel
-            var webRootPath = webRoot;
             var uploadFolder = "Import";
-            var folderName = Path.Combine(webRootPath, uploadFolder);
+            var folderName = Path.Combine(webRoot, uploadFolder);
             bool isHeaderValid = true;
             if (!Directory.Exists(folderName))
             {
@@ -429,9 +428,8 @@ namespace GALREVAN.BaseContact.ImportExportBusiness
 
         public static bool ValidateExcelTemplate(IFormFile file, string webRoot)
         {
-            var webRootPath = webRoot;
             var uploadFolder = "Import";
-            var folderName = Path.Combine(webRootPath, uploadFolder);
+            var folderName = Path.Combine(webRoot, uploadFolder);
 
             if (!Directory.Exists(folderName))
             {
